@@ -1,0 +1,88 @@
+using Crestron.DeviceDrivers.EntityModel.Data;
+using SOLNOTEC.BaseClass;
+using SOLNOTEC.SDK.Device;
+using Crestron.DeviceDrivers.SDK.EntityModel;
+using System;
+using System.Collections.Generic;
+
+namespace SOLNOTEC.SDK.Platform
+{
+    /// <summary>
+    /// Binary sensor backed by a relay device and a relay entity. It is read-only and has no press
+    /// or alert members.
+    /// </summary>
+    public class CPLLCSDKPairedBinarySensor : CPLLCSDKPlatformExtension
+    {
+        private SOLNOTECRelayDevice _device;
+        private CPLLCSDKDeviceRelay _entity;
+
+        private SOLNOTECRelayDevice Device
+        {
+            get { return _device; }
+            set { _device = value; }
+        }
+
+        private CPLLCSDKDeviceRelay Entity
+        {
+            get { return _entity; }
+            set { _entity = value; }
+        }
+
+        public override string ToString()
+        {
+            return $"(CPLLCSDKPairBinarySensor){Device.Name}";
+        }
+
+        public override void updateDevice(SOLNOTECBaseDevice device)
+        {
+            onConsole?.Invoke($"CPLLCSDKPairedBinarySensor.updateDevice({Device.Name}, ...)");
+            // The cast throws when the device is not a relay device.
+            Device = (SOLNOTECRelayDevice)device;
+        }
+
+        public override void Link()
+        {
+            onConsole?.Invoke($"{base.GetType().Name}.Link({Device.Name}, {isTesting})");
+            _name = Device.Name;
+            Entity.onConsole = toConsole;
+            Entity.onException = new Action<string, Exception>(onException);
+            Entity.Link();
+        }
+
+        protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
+        {
+            onConsole?.Invoke($"{base.GetType().Name}({Device.Name}).ApplyConfigurationItems({action}, {stepId})");
+            if (stepId == "Control") return null; // allow Control Programs to send Configuration Items. ignore.
+            base.ApplyConfigurationItems(action, stepId, values);
+            // Unlike the appliance, this pushes the current state with Entity.update before
+            // raising the definition change. A polling device is then polled once.
+            if (eDict.Count == 0)
+            {
+                Entity.RetrieveAttributes();
+                Entity.establishActions();
+                Entity.establishEvents();
+                Entity.handleInitialization();
+                Entity.update();
+                base.RaiseDefinitionChangedEvent();
+                onEnd();
+                if (Device.hasPolling) { Device.pollingUpdate(); }
+            }
+            return handleApplyConfigurationItemsReturn();
+        }
+
+        public override void Update()
+        {
+            Entity.update();
+        }
+
+        public override void onInitialize()
+        {
+            Entity.updateUIInitialize();
+        }
+
+        public override void onUpdate()
+        {
+            Entity.updateUI();
+        }
+    }
+}

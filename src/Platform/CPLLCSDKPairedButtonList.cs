@@ -1,0 +1,143 @@
+using Crestron.DeviceDrivers.EntityModel.Data;
+using SOLNOTEC.BaseClass;
+using SOLNOTEC.SDK.Device;
+using Crestron.DeviceDrivers.SDK.EntityModel;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace SOLNOTEC.SDK.Platform
+{
+    public partial class CPLLCSDKPairedButtonList : CPLLCSDKPlatformExtension
+    {
+        private SOLNOTECListButtonsDevice _device;
+        private CPLLCSDKDeviceButtonList _entity;
+        /// <summary>
+        /// The most recent button rows passed to setItems. A null argument keeps the previous rows.
+        /// </summary>
+        private List<string[]> devices;
+        /// <summary>
+        /// Set once a configuration with no errors has built the entity. Until then setItems only
+        /// stores rows.
+        /// </summary>
+        private volatile bool started;
+
+        public CPLLCSDKPairedButtonList(CPLLCSDKPlatform owner, SOLNOTECListButtonsDevice device, bool testing = false) : this(owner, device, "Tap", null, null, 10, testing, null)
+        {
+        }
+
+        private SOLNOTECListButtonsDevice Device
+        {
+            get { return _device; }
+            set { _device = value; }
+        }
+
+        private CPLLCSDKDeviceButtonList Entity
+        {
+            get { return _entity; }
+            set { _entity = value; }
+        }
+
+        private List<string[]> Devices
+        {
+            get { return devices; }
+            set { devices = value; }
+        }
+
+        public override string ToString()
+        {
+            return $"(CPLLCSDKButtonList){Device.Name}";
+        }
+
+        public override void updateDevice(SOLNOTECBaseDevice device)
+        {
+            onConsole?.Invoke($"CPLLCSDKPairedButtonList.updateDevice({Device.Name}, ...)");
+            Device = (SOLNOTECListButtonsDevice)device;
+        }
+
+        public override void Link()
+        {
+            onConsole?.Invoke($"{base.GetType().Name}.Link({Device.Name}, {isTesting})");
+            _name = Device.Name;
+            Entity.onConsole = toConsole;
+            Entity.onException = new Action<string, Exception>(onException);
+            // Presses coming from the entity are sent to the device with that button's values.
+            Entity.onButtonPressed = doButtonPressed;
+            Entity.Link();
+        }
+
+        private void doButtonPressed(int index)
+        {
+            onConsole?.Invoke($"{base.GetType().Name}({Device.Name}).doButtonPressed({index})");
+            Device.setPress(index, Entity.getValues(index));
+        }
+
+        public void press(int index)
+        {
+            onConsole?.Invoke($"{base.GetType().Name}({Device.Name}).press({index})");
+            Entity.press(index);
+        }
+
+        public void setItems(IEnumerable<string[]> items)
+        {
+            onConsole?.Invoke($"{base.GetType().Name}({Device.Name}).setItems({started})");
+            try
+            {
+                if (items == null) return;
+                // ToList copies the sequence itself, so later changes to the source collection do
+                // not change the stored rows. The arrays inside are shared.
+                Devices = items.ToList();
+                Entity.setItems(Devices);
+                // Before start, the rows are used when ApplyConfigurationItems builds the entity.
+                // After start, every new list rebuilds the actions, events and UI, then raises a
+                // definition change.
+                if (!started) return;
+                Entity.RetrieveAttributes();
+                Entity.establishActions();
+                Entity.establishEvents();
+                Entity.updateUI();
+                base.RaiseDefinitionChangedEvent();
+            }
+            catch (Exception e)
+            {
+                onException($"CPLLCSDKPairedButtonList({Device.Name}).setList()", e);
+            }
+        }
+
+        public void pressedAtDevice(int index)
+        {
+            onConsole?.Invoke($"{base.GetType().Name}({Device.Name}).pressedAtDevice({index})");
+            Entity.pressedAtDevice(index);
+        }
+
+        protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
+        {
+            onConsole?.Invoke($"{base.GetType().Name}({Device.Name}).ApplyConfigurationItems({action}, {stepId})");
+            if (stepId == "Control") return null; // allow Control Programs to send Configuration Items. ignore.
+            base.ApplyConfigurationItems(action, stepId, values);
+            if (eDict.Count == 0)
+            {
+                Entity.RetrieveAttributes();
+                Entity.establishActions();
+                Entity.establishEvents();
+                Entity.handleInitialization();
+                // Set after initialization, so that setItems rebuilds only an entity that has
+                // already been built.
+                started = true;
+                base.RaiseDefinitionChangedEvent();
+                onEnd();
+            }
+            return handleApplyConfigurationItemsReturn();
+        }
+
+        public override void onInitialize()
+        {
+            Entity.updateUIInitialize();
+        }
+
+        public override void onUpdate()
+        {
+            Entity.updateUI();
+        }
+    }
+}
