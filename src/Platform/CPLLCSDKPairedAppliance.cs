@@ -1,6 +1,7 @@
 using Crestron.DeviceDrivers.EntityModel.Data;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.SDK.Device;
+using SOLNOTEC.SDK.Definitions;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using System;
 using System.Collections.Generic;
@@ -16,6 +17,26 @@ namespace SOLNOTEC.SDK.Platform
         private SOLNOTECApplianceDevice _device;
         private CPLLCSDKDeviceAppliance _entity;
         public Action<CPLLCSDKPairedAppliance> onApplied;
+
+        public CPLLCSDKPairedAppliance(CPLLCSDKPlatform owner, SOLNOTECApplianceDevice device, bool testing = false) : base(owner, device.ID)
+        {
+            base.Device = device;
+            Device = device;
+            Base = this;
+            base.Entity = this;
+            _module = base.GetType().Name;
+            isTesting = testing;
+            Settings.isTesting = testing;
+            UxCategory = DeviceUxCategory.Appliance;
+            onPair(device.Name, out Settings.type, out Settings.icon);
+            Settings.ui = Settings.type;
+            Settings.isDevice = true;
+            Settings.hasEvents = true;
+            Entity = new CPLLCSDKDeviceAppliance(Base, Device);
+            disposeWrapper = Entity.Dispose;
+            Entity.establishAttributes(ApplyConfigurationItems);
+            Entity.establishProperties();
+        }
 
         private SOLNOTECApplianceDevice Device
         {

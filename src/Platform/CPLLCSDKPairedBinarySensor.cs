@@ -1,6 +1,7 @@
 using Crestron.DeviceDrivers.EntityModel.Data;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.SDK.Device;
+using SOLNOTEC.SDK.Definitions;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using System;
 using System.Collections.Generic;
@@ -15,6 +16,24 @@ namespace SOLNOTEC.SDK.Platform
     {
         private SOLNOTECRelayDevice _device;
         private CPLLCSDKDeviceRelay _entity;
+
+        public CPLLCSDKPairedBinarySensor(CPLLCSDKPlatform owner, SOLNOTECRelayDevice device, bool testing = false) : base(owner, device.ID)
+        {
+            base.Device = device;
+            Device = device;
+            Base = this;
+            base.Entity = this;
+            _module = base.GetType().Name;
+            isTesting = testing;
+            Settings.isTesting = testing;
+            UxCategory = DeviceUxCategory.Sensor;
+            Settings.ui = "BinarySensor";
+            Settings.isDevice = true;
+            Entity = new CPLLCSDKDeviceRelay(Base, Device);
+            disposeWrapper = Entity.Dispose;
+            Entity.establishAttributes(ApplyConfigurationItems);
+            Entity.establishProperties();
+        }
 
         private SOLNOTECRelayDevice Device
         {

@@ -1,6 +1,7 @@
 using Crestron.DeviceDrivers.EntityModel.Data;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.SDK.Device;
+using SOLNOTEC.SDK.Definitions;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using System;
 using System.Collections.Generic;
@@ -24,6 +25,31 @@ namespace SOLNOTEC.SDK.Platform
 
         public CPLLCSDKPairedButtonList(CPLLCSDKPlatform owner, SOLNOTECListButtonsDevice device, bool testing = false) : this(owner, device, "Tap", null, null, 10, testing, null)
         {
+        }
+
+        /// <summary>
+        /// newEntity makes the entity from the owner, device, item and number; null makes a plain button list.
+        /// </summary>
+        public CPLLCSDKPairedButtonList(CPLLCSDKPlatform owner, SOLNOTECListButtonsDevice device, string coverType, string item, IEnumerable<string[]> items, int number, bool testing, Func<ICPLLCOwner, SOLNOTECListButtonsDevice, string, int, CPLLCSDKDeviceButtonList> newEntity) : base(owner, device.ID)
+        {
+            base.Device = device;
+            Device = device;
+            Base = this;
+            base.Entity = this;
+            _module = base.GetType().Name;
+            isTesting = testing;
+            Settings.isTesting = testing;
+            UxCategory = DeviceUxCategory.Other;
+            Settings.ui = "List";
+            Settings.coverType = coverType;
+            Settings.isDevice = true;
+            Settings.hasActions = true;
+            Settings.hasEvents = true;
+            Entity = newEntity == null ? new CPLLCSDKDeviceButtonList(Base, Device, item, number) : newEntity(Base, Device, item, number);
+            disposeWrapper = Entity.Dispose;
+            Entity.establishAttributes(ApplyConfigurationItems);
+            Entity.establishProperties();
+            setItems(items);
         }
 
         private SOLNOTECListButtonsDevice Device
