@@ -23,7 +23,7 @@ public class PlatformTests
             {
                 Assert.Null(Host.Link(platform, "127.0.0.1", processor.Port, "secret", "Yes"));
                 Assert.Contains("user, secret", processor.Received);
-                Assert.Contains("DLMON", processor.Received);
+                Host.Until(() => processor.Received.Contains("DLMON"));
                 Assert.Equal(new[] { "HomeWorksLight1" }, platform.Devices.Keys);
                 Assert.Contains("linkSite", console.ToString());
                 Assert.Contains("SOLNOTECHomeWorks.Link", console.ToString());
