@@ -11,7 +11,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>What the tests do as the host.</summary>
+// What the tests do as the host.
 static class Host
 {
     public const DataDrivenConfigurationController.ApplyConfigurationAction Apply = DataDrivenConfigurationController.ApplyConfigurationAction.Apply;

@@ -6,9 +6,7 @@ using SOLNOTEC.SDK.Definitions;
 
 namespace SOLNOTEC.BaseClass
 {
-    /// <summary>
-    /// A device as a driver sees it. The virtual methods keep state; a system's subclass sends commands.
-    /// </summary>
+    // A device as a driver sees it. The virtual methods keep state; a system's subclass sends commands.
     public class SOLNOTECBaseDevice
     {
         public string ID, Name, URL, Manufacturer, Model, SerialNumber, Address;
@@ -22,7 +20,7 @@ namespace SOLNOTEC.BaseClass
     public class SOLNOTECLightDevice : SOLNOTECBaseDevice
     {
         public bool isDimmable, isOn;
-        /// <summary>Level, 0 to 100.</summary>
+        // Level, 0 to 100.
         public int I;
 
         public virtual void setOn()
@@ -62,7 +60,7 @@ namespace SOLNOTEC.BaseClass
 
     public abstract class SOLNOTECListButtonsDevice : SOLNOTECBaseDevice
     {
-        /// <summary>Sends the press of a row with the values that follow the row's name.</summary>
+        // Sends the press of a row with the values that follow the row's name.
         public abstract void setPress(int index, string[] values);
     }
 
@@ -72,9 +70,7 @@ namespace SOLNOTEC.BaseClass
         public string status;
     }
 
-    /// <summary>
-    /// What an entity needs of its wrapper: the host reads Properties, calls Actions and hears raiseEvent.
-    /// </summary>
+    // What an entity needs of its wrapper: the host reads Properties, calls Actions and hears raiseEvent.
     public interface ICPLLCOwner
     {
         CPLLCSDKSettings Settings { get; }

@@ -5,9 +5,7 @@ using Crestron.DeviceDrivers.SDK.EntityModel;
 
 namespace SOLNOTEC.Device
 {
-    /// <summary>
-    /// Builds configuration items in steps, keeps their values and checks them.
-    /// </summary>
+    // Builds configuration items in steps, keeps their values and checks them.
     public class CPLLCIO
     {
         public const string STEP_DRIVER = "Driver";
@@ -31,9 +29,7 @@ namespace SOLNOTEC.Device
             this.version = version;
         }
 
-        /// <summary>
-        /// The Link step. A true login makes username and password required.
-        /// </summary>
+        // The Link step. A true login makes username and password required.
         public void establishIP(string host, int port, string username, string password, bool login)
         {
             addStep(STEP_LINK);
@@ -75,9 +71,7 @@ namespace SOLNOTEC.Device
             Args.Definition.Items.Add(item);
         }
 
-        /// <summary>
-        /// An item with no value takes its default.
-        /// </summary>
+        // An item with no value takes its default.
         public static void fillIn(List<ConfigurationItem> items)
         {
             foreach (var item in items) item.Value ??= item.DefaultValue;
@@ -88,9 +82,7 @@ namespace SOLNOTEC.Device
             return Args.Definition.Items.Find(i => i.Id == id)?.Value?.ToString();
         }
 
-        /// <summary>
-        /// 0 when the value is not a number.
-        /// </summary>
+        // 0 when the value is not a number.
         public long getLong(string id)
         {
             try
@@ -104,10 +96,7 @@ namespace SOLNOTEC.Device
             }
         }
 
-        /// <summary>
-        /// Keeps the values of known writable items, then puts an error on each required empty item
-        /// and each number outside its range.
-        /// </summary>
+        // Keeps the values of known writable items, then puts an error on each required empty item and each number outside its range.
         public void apply(IDictionary<string, DriverEntityValue?> values, Dictionary<string, string> errors)
         {
             onConsole?.Invoke($"CPLLCIO.apply({values?.Count})");

@@ -5,10 +5,7 @@ using SOLNOTEC.Device;
 
 namespace SOLNOTEC.SDK.Device
 {
-    /// <summary>
-    /// Base of the typed entities: the items the owner's settings ask for, the device's state in the owner's
-    /// Properties, its actions and its events.
-    /// </summary>
+    // Base of the typed entities: the items the owner's settings ask for, the device's state in the owner's Properties, its actions and its events.
     public class CPLLCSDKDevice
     {
         public Action<string> onConsole;
@@ -54,9 +51,6 @@ namespace SOLNOTEC.SDK.Device
             update();
         }
 
-        /// <summary>
-        /// The configured values into Properties.
-        /// </summary>
         public void RetrieveAttributes()
         {
             foreach (var item in owner.nd.Args.Definition.Items) owner.Properties[item.Id] = item.Value;
@@ -70,9 +64,7 @@ namespace SOLNOTEC.SDK.Device
 
         protected virtual void actions() { }
 
-        /// <summary>
-        /// Adds an action for the host; an error in it goes to onException.
-        /// </summary>
+        // Adds an action for the host; an error in it goes to onException.
         protected void action(string name, Action<object> act)
         {
             owner.Actions[name] = value =>
@@ -94,9 +86,7 @@ namespace SOLNOTEC.SDK.Device
             events = owner.Settings.hasEvents;
         }
 
-        /// <summary>
-        /// Raises the event to the host once events are established.
-        /// </summary>
+        // Raises the event to the host once events are established.
         protected bool raise(string name, object value)
         {
             if (events) owner.raiseEvent(name, value);
@@ -108,9 +98,6 @@ namespace SOLNOTEC.SDK.Device
             device.isInitialized = true;
         }
 
-        /// <summary>
-        /// The device's state into Properties.
-        /// </summary>
         public virtual void update() { }
 
         public void updateUI()
@@ -171,9 +158,7 @@ namespace SOLNOTEC.SDK.Device
             owner.Properties["status"] = appliance.status;
         }
 
-        /// <summary>
-        /// False when not linked or the name is empty.
-        /// </summary>
+        // False when not linked or the name is empty.
         public bool alert(string name)
         {
             return linked && !string.IsNullOrEmpty(name) && raise("Alert", name);

@@ -6,13 +6,11 @@ using SOLNOTEC.SDK.Extension;
 
 namespace SOLNOTEC.SDK.Device
 {
-    /// <summary>
-    /// A list of buttons: each row is a name and the values that its press sends to the device.
-    /// </summary>
+    // A list of buttons: each row is a name and the values that its press sends to the device.
     public class CPLLCSDKDeviceButtonList : CPLLCSDKDevice
     {
         protected CPLLCSDKExtensionUIButtonList _list;
-        /// <summary>A press by the host, for the device.</summary>
+        // A press by the host, for the device.
         public Action<int> onButtonPressed;
 
         public CPLLCSDKDeviceButtonList(ICPLLCOwner owner, SOLNOTECListButtonsDevice device, string item, int number = 10) : base(owner, device)
@@ -41,9 +39,6 @@ namespace SOLNOTEC.SDK.Device
             _list.setItems(items);
         }
 
-        /// <summary>
-        /// The row after its name.
-        /// </summary>
         public string[] getValues(int index)
         {
             return _list.getValues(index);

@@ -4,9 +4,7 @@ using SOLNOTEC.BaseClass;
 
 namespace SOLNOTEC.SDK.Extension
 {
-    /// <summary>
-    /// The rows of a button list, at most number, shown by name in the owner's Properties.
-    /// </summary>
+    // The rows of a button list, at most number, shown by name in the owner's Properties.
     public class CPLLCSDKExtensionUIButtonList
     {
         private readonly ICPLLCOwner owner;
@@ -21,9 +19,7 @@ namespace SOLNOTEC.SDK.Extension
             this.number = number;
         }
 
-        /// <summary>
-        /// A row with no name shows as item and its number.
-        /// </summary>
+        // A row with no name shows as item and its number.
         protected string name(int index)
         {
             var row = rows[index];
@@ -41,18 +37,14 @@ namespace SOLNOTEC.SDK.Extension
             return rows[index].Skip(1).ToArray();
         }
 
-        /// <summary>
-        /// False when there is no such row.
-        /// </summary>
+        // False when there is no such row.
         public virtual bool press(int index)
         {
             return index >= 0 && index < rows.Count;
         }
     }
 
-    /// <summary>
-    /// A button list of which one row, the last pressed, is current.
-    /// </summary>
+    // A button list of which one row, the last pressed, is current.
     public class CPLLCSDKExtensionUIListInterlock : CPLLCSDKExtensionUIButtonList
     {
         public string Current;
@@ -66,9 +58,7 @@ namespace SOLNOTEC.SDK.Extension
             return true;
         }
 
-        /// <summary>
-        /// Makes the row of that name current; an unknown mode leaves none.
-        /// </summary>
+        // Makes the row of that name current; an unknown mode leaves none.
         public void setMode(string mode)
         {
             Current = Enumerable.Range(0, rows.Count).Select(name).FirstOrDefault(candidate => candidate == mode);

@@ -8,9 +8,7 @@ using System.Collections.Generic;
 
 namespace SOLNOTEC.SDK.Platform
 {
-    /// <summary>
-    /// Paired wrapper for a light. onPairing adds the system's own items; onApplied checks them.
-    /// </summary>
+    // Paired wrapper for a light. onPairing adds the system's own items; onApplied checks them.
     public class CPLLCSDKPairedLight : CPLLCSDKPlatformExtension
     {
         private CPLLCSDKDeviceLight _entity;
@@ -59,9 +57,7 @@ namespace SOLNOTEC.SDK.Platform
             Entity.Link();
         }
 
-        /// <summary>
-        /// onApplied runs when the configuration has no errors; the entity is built when it adds none.
-        /// </summary>
+        // onApplied runs when the configuration has no errors; the entity is built when it adds none.
         protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
         {
             onConsole?.Invoke($"{base.GetType().Name}({Light.Name}).ApplyConfigurationItems({action}, {stepId})");

@@ -12,9 +12,7 @@ using SOLNOTEC.SDK.Definitions;
 
 namespace SOLNOTEC.SDK.Platform
 {
-    /// <summary>
-    /// Base of a platform driver: its configuration, its errors, the link retry and the paired devices it offers.
-    /// </summary>
+    // Base of a platform driver: its configuration, its errors, the link retry and the paired devices it offers.
     public class CPLLCSDKPlatform : IDisposable
     {
         public const string ND_ADDRESS_BUTTON = "Address";
@@ -28,7 +26,7 @@ namespace SOLNOTEC.SDK.Platform
         public DataDrivenConfigurationController ConfigurationController;
         public CPLLCIO io;
         public Dictionary<string, string> eDict = new Dictionary<string, string>();
-        /// <summary>The paired wrappers by device ID, which the host lists.</summary>
+        // The paired wrappers by device ID, which the host lists.
         public Dictionary<string, CPLLCSDKPlatformExtension> Devices = new Dictionary<string, CPLLCSDKPlatformExtension>();
         public string Model, Version;
         protected Action<string> onConsole;
@@ -48,9 +46,7 @@ namespace SOLNOTEC.SDK.Platform
             Console.WriteLine($"{Model}: {text}");
         }
 
-        /// <summary>
-        /// The console follows the Debug item.
-        /// </summary>
+        // The console follows the Debug item.
         protected virtual void handleDebug()
         {
             onConsole = testing ? toConsole : null;
@@ -73,9 +69,6 @@ namespace SOLNOTEC.SDK.Platform
             paired.onUpdate();
         }
 
-        /// <summary>
-        /// The offer of devices is complete.
-        /// </summary>
         protected void onEnd()
         {
             onConsole?.Invoke($"{Model}.onEnd({Devices.Count})");
@@ -95,9 +88,6 @@ namespace SOLNOTEC.SDK.Platform
             return eDict.Count == 0 ? null : new ConfigurationItemErrors(eDict);
         }
 
-        /// <summary>
-        /// Ends a waiting retry.
-        /// </summary>
         protected void linkDone()
         {
             retry?.Dispose();
@@ -115,9 +105,7 @@ namespace SOLNOTEC.SDK.Platform
             eDict[id] = text;
         }
 
-        /// <summary>
-        /// After 30 seconds, polls the link step again, then runs then.
-        /// </summary>
+        // After 30 seconds, polls the link step again, then runs then.
         protected void linkAgain(Action then)
         {
             linkDone();
@@ -128,9 +116,7 @@ namespace SOLNOTEC.SDK.Platform
             }, null, 30000, Timeout.Infinite);
         }
 
-        /// <summary>
-        /// True when the device is paired already; its wrapper then takes the device.
-        /// </summary>
+        // True when the device is paired already; its wrapper then takes the device.
         protected bool filterPairedDevice(SOLNOTECBaseDevice device)
         {
             if (!Devices.TryGetValue(device.ID, out var paired)) return false;

@@ -8,24 +8,20 @@ using SOLNOTEC.SDK.Definitions;
 
 namespace SOLNOTEC.SDK.Platform
 {
-    /// <summary>
-    /// Base of a paired device's wrapper: its own configuration items (nd), the state the host reads and the
-    /// actions and events the host uses.
-    /// </summary>
+    // Base of a paired device's wrapper: its own configuration items (nd), the state the host reads and the actions and events the host uses.
     public class CPLLCSDKPlatformExtension : ICPLLCOwner, IDisposable
     {
         private readonly CPLLCSDKPlatform owner;
         public string ID;
         public SOLNOTECBaseDevice Device;
         public ICPLLCOwner Base;
-        /// <summary>What the host talks to.</summary>
         public ICPLLCOwner Entity;
         protected Action disposeWrapper;
         protected string _module, _name;
         public bool isTesting;
         public DeviceUxCategory UxCategory;
         public Dictionary<string, string> eDict = new Dictionary<string, string>();
-        /// <summary>The host hears events here: a name and its value.</summary>
+        // The host hears events here: a name and its value.
         public Action<string, object> onEvent;
 
         public CPLLCSDKSettings Settings { get; } = new CPLLCSDKSettings();
@@ -63,9 +59,6 @@ namespace SOLNOTEC.SDK.Platform
             raiseEvent("DefinitionChanged", null);
         }
 
-        /// <summary>
-        /// The configuration is done.
-        /// </summary>
         protected void onEnd()
         {
             onInitialize();

@@ -2,9 +2,7 @@ namespace SOLNOTEC.SDK.Definitions
 {
     public enum DeviceUxCategory { Lighting, Sensor, Appliance, Other }
 
-    /// <summary>
-    /// How a paired device shows to the host: which items it asks for (prompt*), their defaults (def*) and what it has.
-    /// </summary>
+    // How a paired device shows to the host: which items it asks for (prompt*), their defaults (def*) and what it has.
     public class CPLLCSDKSettings
     {
         public string ui, coverType, textClose, defAuto, type, icon;

@@ -22,7 +22,7 @@ namespace Crestron.DeviceDrivers.EntityModel.Data
 
 namespace Crestron.DeviceDrivers.SDK.EntityModel
 {
-    /// <summary>Error text by configuration item id.</summary>
+    // Error text by configuration item id.
     public class ConfigurationItemErrors : Dictionary<string, string>
     {
         public ConfigurationItemErrors(IDictionary<string, string> errors) : base(errors) { }
@@ -49,7 +49,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
 
     public delegate ConfigurationItemErrors ApplyConfigurationItemsHandler(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values);
 
-    /// <summary>The host calls Apply to configure a driver or a paired device.</summary>
+    // The host calls Apply to configure a driver or a paired device.
     public abstract class DataDrivenConfigurationController
     {
         public enum ApplyConfigurationAction { Apply, Connect, Poll }

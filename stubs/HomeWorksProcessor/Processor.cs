@@ -14,10 +14,10 @@ namespace HomeWorksProcessor
         private readonly string login;
         private readonly Dictionary<string, string> levels = new Dictionary<string, string>();
         private readonly List<StreamWriter> monitors = new List<StreamWriter>();
-        /// <summary>Every line received, in order.</summary>
+        // Every line received, in order.
         public readonly List<string> Received = new List<string>();
 
-        /// <summary>Port 0 takes any free port.</summary>
+        // Port 0 takes any free port.
         public Processor(int port, string username, string password)
         {
             login = $"{username}, {password}";

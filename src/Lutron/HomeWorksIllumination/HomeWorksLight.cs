@@ -5,9 +5,7 @@ using SOLNOTEC.SDK.Platform;
 
 namespace SOLNOTEC.Device.Lutron
 {
-    /// <summary>
-    /// A light at a processor address. Commands go to the processor; its state changes only by its reports.
-    /// </summary>
+    // A light at a processor address. Commands go to the processor; its state changes only by its reports.
     public class HomeWorksLight : SOLNOTECLightDevice
     {
         public static readonly string[] types = { "Dimmer", "Switch" };
@@ -20,9 +18,7 @@ namespace SOLNOTEC.Device.Lutron
             Name = id;
         }
 
-        /// <summary>
-        /// Empty when the address and type are taken, else the error; a type error starts with ND_ADDRESS_LIGHT_ERROR.
-        /// </summary>
+        // Empty when the address and type are taken, else the error; a type error starts with ND_ADDRESS_LIGHT_ERROR.
         public string setAddress(string address, string type)
         {
             if (!Regex.IsMatch(address, @"^\[\d\d(:\d\d){1,4}\]$")) return $"{address} is not an address such as [01:04:10:01:02]";
@@ -44,9 +40,7 @@ namespace SOLNOTEC.Device.Lutron
             fade(0);
         }
 
-        /// <summary>
-        /// A switch goes only to 0 or 100.
-        /// </summary>
+        // A switch goes only to 0 or 100.
         public override void setI()
         {
             fade(isDimmable ? I : I > 0 ? 100 : 0);

@@ -7,9 +7,7 @@ using SOLNOTEC.BaseClass;
 
 namespace SOLNOTEC.Device.Lutron
 {
-    /// <summary>
-    /// The link to the processor: logs in, turns on its level reports and offers its lights.
-    /// </summary>
+    // The link to the processor: logs in, turns on its level reports and offers its lights.
     public class SOLNOTECHomeWorks : IDisposable
     {
         public Action<string, Exception> onException;
@@ -28,9 +26,7 @@ namespace SOLNOTEC.Device.Lutron
             onConsole = console;
         }
 
-        /// <summary>
-        /// When testing, the console shows every line sent and received.
-        /// </summary>
+        // When testing, the console shows every line sent and received.
         public void setTesting(bool testing)
         {
             this.testing = testing;
@@ -38,9 +34,7 @@ namespace SOLNOTEC.Device.Lutron
 
         public bool isConnected => client?.Connected == true;
 
-        /// <summary>
-        /// Null when the processor does not answer, else whether it takes the login.
-        /// </summary>
+        // Null when the processor does not answer, else whether it takes the login.
         public bool? checkLogin(string host, int port, string username, string password)
         {
             var valid = login(host, port, username, password, 5);
@@ -72,10 +66,7 @@ namespace SOLNOTEC.Device.Lutron
             return null;
         }
 
-        /// <summary>
-        /// Connects and logs in within timeout seconds, turns on the reports, reads them in the background
-        /// and offers the lights.
-        /// </summary>
+        // Connects and logs in within timeout seconds, turns on the reports, reads them in the background and offers the lights.
         public bool Link(string host, int port, string username, string password, int timeout, bool testing)
         {
             onConsole?.Invoke($"SOLNOTECHomeWorks.Link({host}, {port})");
@@ -122,9 +113,7 @@ namespace SOLNOTEC.Device.Lutron
             writer?.WriteLine(line);
         }
 
-        /// <summary>
-        /// DL, [address], level sets the level of the light at that address.
-        /// </summary>
+        // DL, [address], level sets the level of the light at that address.
         private void report(string line)
         {
             var parts = line.Split(',', StringSplitOptions.TrimEntries);
@@ -136,9 +125,7 @@ namespace SOLNOTEC.Device.Lutron
             onUpdate?.Invoke(light);
         }
 
-        /// <summary>
-        /// Offers every light, one with no address always among them.
-        /// </summary>
+        // Offers every light, one with no address always among them.
         internal void offer()
         {
             if (lights.TrueForAll(l => l.Address != null)) lights.Add(new HomeWorksLight(this, $"HomeWorksLight{lights.Count + 1}"));
