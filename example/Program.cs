@@ -13,6 +13,12 @@ using SOLNOTEC.SDK.Platform;
 
 static string show(ConfigurationItemErrors errors) => errors == null ? "ok" : string.Join("; ", errors.Select(e => $"{e.Key}: {e.Value}"));
 static DriverEntityValue? value(object value) => new DriverEntityValue { Value = value };
+static void act(CPLLCSDKPairedLight light, string name, object value)
+{
+    light.Entity.Actions[name](value);
+    Thread.Sleep(500);
+    Console.WriteLine($"{light.ID} {name} {value}: isOn {light.Entity.Properties["isOn"]}, level {light.Entity.Properties["level"]}");
+}
 
 using var platform = new Platform(new DriverControllerCreationArgs(), new DriverImplementationResources());
 var link = new Dictionary<string, DriverEntityValue?>
@@ -34,11 +40,6 @@ for (int i = 4; i + 1 < args.Length; i += 2)
     var errors = light.ConfigurationController.Apply(DataDrivenConfigurationController.ApplyConfigurationAction.Apply, null, pair);
     Console.WriteLine($"{light.ID} {args[i]}: {show(errors)}");
     if (errors != null) continue;
-    light.Entity.Actions["On"](null);
-    Thread.Sleep(500);
-    Console.WriteLine($"{light.ID} on: isOn {light.Entity.Properties["isOn"]}, level {light.Entity.Properties["level"]}");
-    if (!light.Entity.Actions.ContainsKey("Level")) continue;
-    light.Entity.Actions["Level"](40);
-    Thread.Sleep(500);
-    Console.WriteLine($"{light.ID} level 40: isOn {light.Entity.Properties["isOn"]}, level {light.Entity.Properties["level"]}");
+    act(light, "On", null);
+    if (light.Entity.Actions.ContainsKey("Level")) act(light, "Level", 40);
 }

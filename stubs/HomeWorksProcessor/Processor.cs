@@ -67,6 +67,7 @@ namespace HomeWorksProcessor
         private string receive(StreamReader reader)
         {
             var line = reader.ReadLine();
+            if (line == null) return null;
             Console.WriteLine(line);
             lock (Received) Received.Add(line);
             return line;
