@@ -24,7 +24,7 @@ namespace SOLNOTEC.SDK.Platform
             Device = device;
             Base = this;
             base.Entity = this;
-            _module = base.GetType().Name;
+            _module = GetType().Name;
             isTesting = testing;
             Settings.isTesting = testing;
             UxCategory = DeviceUxCategory.Appliance;
@@ -109,16 +109,16 @@ namespace SOLNOTEC.SDK.Platform
 
         public override void Link()
         {
-            onConsole?.Invoke($"{base.GetType().Name}.Link({Device.Name}, {isTesting})");
+            onConsole?.Invoke($"{GetType().Name}.Link({Device.Name}, {isTesting})");
             _name = Device.Name;
             Entity.onConsole = toConsole;
-            Entity.onException = new Action<string, Exception>(onException);
+            Entity.onException = onException;
             Entity.Link();
         }
 
         protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
         {
-            onConsole?.Invoke($"{base.GetType().Name}({Device.Name}).ApplyConfigurationItems({action}, {stepId})");
+            onConsole?.Invoke($"{GetType().Name}({Device.Name}).ApplyConfigurationItems({action}, {stepId})");
             if (stepId == "Control") return null; // allow Control Programs to send Configuration Items. ignore.
             base.ApplyConfigurationItems(action, stepId, values);
             // The entity is built only when the configuration has no errors. Attributes, actions,

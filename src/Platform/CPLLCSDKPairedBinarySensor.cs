@@ -23,7 +23,7 @@ namespace SOLNOTEC.SDK.Platform
             Device = device;
             Base = this;
             base.Entity = this;
-            _module = base.GetType().Name;
+            _module = GetType().Name;
             isTesting = testing;
             Settings.isTesting = testing;
             UxCategory = DeviceUxCategory.Sensor;
@@ -61,16 +61,16 @@ namespace SOLNOTEC.SDK.Platform
 
         public override void Link()
         {
-            onConsole?.Invoke($"{base.GetType().Name}.Link({Device.Name}, {isTesting})");
+            onConsole?.Invoke($"{GetType().Name}.Link({Device.Name}, {isTesting})");
             _name = Device.Name;
             Entity.onConsole = toConsole;
-            Entity.onException = new Action<string, Exception>(onException);
+            Entity.onException = onException;
             Entity.Link();
         }
 
         protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
         {
-            onConsole?.Invoke($"{base.GetType().Name}({Device.Name}).ApplyConfigurationItems({action}, {stepId})");
+            onConsole?.Invoke($"{GetType().Name}({Device.Name}).ApplyConfigurationItems({action}, {stepId})");
             if (stepId == "Control") return null; // allow Control Programs to send Configuration Items. ignore.
             base.ApplyConfigurationItems(action, stepId, values);
             // Unlike the appliance, this pushes the current state with Entity.update before

@@ -27,7 +27,7 @@ namespace SOLNOTEC.SDK.Platform
             base.Entity = this;
             // On disposal of the wrapper, the button entity is disposed too.
             disposeWrapper = onWrapDispose;
-            _module = base.GetType().Name;
+            _module = GetType().Name;
             // configuration
             isTesting = testing;
             Settings.isTesting = testing;
@@ -93,10 +93,10 @@ namespace SOLNOTEC.SDK.Platform
 
         public override void Link()
         {
-            onConsole?.Invoke($"{base.GetType().Name}.Link({Device.Name}, {isTesting})");
+            onConsole?.Invoke($"{GetType().Name}.Link({Device.Name}, {isTesting})");
             _name = Device.Name;
             Entity.onConsole = toConsole;
-            Entity.onException = new Action<string, Exception>(onException);
+            Entity.onException = onException;
             Entity.Link();
         }
 
@@ -111,7 +111,7 @@ namespace SOLNOTEC.SDK.Platform
 
         protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
         {
-            onConsole?.Invoke($"{base.GetType().Name}({Device.Name}).ApplyConfigurationItems({action}, {stepId})");
+            onConsole?.Invoke($"{GetType().Name}({Device.Name}).ApplyConfigurationItems({action}, {stepId})");
             if (stepId == "Control") return null; // allow Control Programs to send Configuration Items. ignore.
             base.ApplyConfigurationItems(action, stepId, values);
             if (eDict.Count == 0)

@@ -36,7 +36,7 @@ namespace SOLNOTEC.SDK.Platform
             Device = device;
             Base = this;
             base.Entity = this;
-            _module = base.GetType().Name;
+            _module = GetType().Name;
             isTesting = testing;
             Settings.isTesting = testing;
             UxCategory = DeviceUxCategory.Other;
@@ -83,10 +83,10 @@ namespace SOLNOTEC.SDK.Platform
 
         public override void Link()
         {
-            onConsole?.Invoke($"{base.GetType().Name}.Link({Device.Name}, {isTesting})");
+            onConsole?.Invoke($"{GetType().Name}.Link({Device.Name}, {isTesting})");
             _name = Device.Name;
             Entity.onConsole = toConsole;
-            Entity.onException = new Action<string, Exception>(onException);
+            Entity.onException = onException;
             // Presses coming from the entity are sent to the device with that button's values.
             Entity.onButtonPressed = doButtonPressed;
             Entity.Link();
@@ -94,19 +94,19 @@ namespace SOLNOTEC.SDK.Platform
 
         private void doButtonPressed(int index)
         {
-            onConsole?.Invoke($"{base.GetType().Name}({Device.Name}).doButtonPressed({index})");
+            onConsole?.Invoke($"{GetType().Name}({Device.Name}).doButtonPressed({index})");
             Device.setPress(index, Entity.getValues(index));
         }
 
         public void press(int index)
         {
-            onConsole?.Invoke($"{base.GetType().Name}({Device.Name}).press({index})");
+            onConsole?.Invoke($"{GetType().Name}({Device.Name}).press({index})");
             Entity.press(index);
         }
 
         public void setItems(IEnumerable<string[]> items)
         {
-            onConsole?.Invoke($"{base.GetType().Name}({Device.Name}).setItems({started})");
+            onConsole?.Invoke($"{GetType().Name}({Device.Name}).setItems({started})");
             try
             {
                 if (items == null) return;
@@ -132,13 +132,13 @@ namespace SOLNOTEC.SDK.Platform
 
         public void pressedAtDevice(int index)
         {
-            onConsole?.Invoke($"{base.GetType().Name}({Device.Name}).pressedAtDevice({index})");
+            onConsole?.Invoke($"{GetType().Name}({Device.Name}).pressedAtDevice({index})");
             Entity.pressedAtDevice(index);
         }
 
         protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
         {
-            onConsole?.Invoke($"{base.GetType().Name}({Device.Name}).ApplyConfigurationItems({action}, {stepId})");
+            onConsole?.Invoke($"{GetType().Name}({Device.Name}).ApplyConfigurationItems({action}, {stepId})");
             if (stepId == "Control") return null; // allow Control Programs to send Configuration Items. ignore.
             base.ApplyConfigurationItems(action, stepId, values);
             if (eDict.Count == 0)

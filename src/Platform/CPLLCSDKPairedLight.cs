@@ -20,7 +20,7 @@ namespace SOLNOTEC.SDK.Platform
             Light = light;
             Base = this;
             base.Entity = this;
-            _module = base.GetType().Name;
+            _module = GetType().Name;
             isTesting = testing;
             Settings.isTesting = testing;
             UxCategory = DeviceUxCategory.Lighting;
@@ -50,17 +50,17 @@ namespace SOLNOTEC.SDK.Platform
 
         public override void Link()
         {
-            onConsole?.Invoke($"{base.GetType().Name}.Link({Light.Name}, {isTesting})");
+            onConsole?.Invoke($"{GetType().Name}.Link({Light.Name}, {isTesting})");
             _name = Light.Name;
             Entity.onConsole = toConsole;
-            Entity.onException = new Action<string, Exception>(onException);
+            Entity.onException = onException;
             Entity.Link();
         }
 
         // onApplied runs when the configuration has no errors; the entity is built when it adds none.
         protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
         {
-            onConsole?.Invoke($"{base.GetType().Name}({Light.Name}).ApplyConfigurationItems({action}, {stepId})");
+            onConsole?.Invoke($"{GetType().Name}({Light.Name}).ApplyConfigurationItems({action}, {stepId})");
             if (stepId == "Control") return null; // allow Control Programs to send Configuration Items. ignore.
             base.ApplyConfigurationItems(action, stepId, values);
             if (eDict.Count == 0) onApplied?.Invoke(this);
