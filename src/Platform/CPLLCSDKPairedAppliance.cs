@@ -61,10 +61,10 @@ namespace SOLNOTEC.SDK.Platform
         /// or any name that does not match exactly (such as one with extra spaces), gives
         /// "Appliance".
         /// </summary>
-        private static void onPair(string s, out string type, out string icon)
+        private static void onPair(string name, out string type, out string icon)
         {
-            string pb = (s ?? string.Empty).ToLowerInvariant().Replace("(chm)", string.Empty);
-            switch (pb)
+            string key = (name ?? string.Empty).ToLowerInvariant().Replace("(chm)", string.Empty);
+            switch (key)
             {
                 case "dryer":
                 case "drier":

@@ -16,7 +16,7 @@ namespace SOLNOTEC.SDK.Platform
         /// <summary>
         /// The most recent button rows passed to setItems. A null argument keeps the previous rows.
         /// </summary>
-        private List<string[]> devices;
+        private List<string[]> rows;
         /// <summary>
         /// Set once a configuration with no errors has built the entity. Until then setItems only
         /// stores rows.
@@ -64,10 +64,10 @@ namespace SOLNOTEC.SDK.Platform
             set { _entity = value; }
         }
 
-        private List<string[]> Devices
+        private List<string[]> Rows
         {
-            get { return devices; }
-            set { devices = value; }
+            get { return rows; }
+            set { rows = value; }
         }
 
         public override string ToString()
@@ -112,8 +112,8 @@ namespace SOLNOTEC.SDK.Platform
                 if (items == null) return;
                 // ToList copies the sequence itself, so later changes to the source collection do
                 // not change the stored rows. The arrays inside are shared.
-                Devices = items.ToList();
-                Entity.setItems(Devices);
+                Rows = items.ToList();
+                Entity.setItems(Rows);
                 // Before start, the rows are used when ApplyConfigurationItems builds the entity.
                 // After start, every new list rebuilds the actions, events and UI, then raises a
                 // definition change.

@@ -12,7 +12,7 @@ namespace SOLNOTEC.SDK.Platform
     /// </summary>
     public class SOLNOTECRelayAsLight : SOLNOTECLightDevice
     {
-        private SOLNOTECRelayDevice _device;
+        private SOLNOTECRelayDevice _relay;
 
         public SOLNOTECRelayAsLight(SOLNOTECRelayDevice relay)
         {
@@ -35,8 +35,8 @@ namespace SOLNOTEC.SDK.Platform
         
         public SOLNOTECRelayDevice Relay
         {
-            get { return _device; }
-            private set { _device = value; }
+            get { return _relay; }
+            private set { _relay = value; }
         }
 
         /// <summary>
