@@ -41,7 +41,7 @@ namespace SOLNOTEC.SDK.Lutron.HomeWorksIllumination.Platform
             URL = "https://wiki.example/Lutron---Homeworks-Illumination",
         };
 
-        private readonly SOLNOTECHomeWorks work = new SOLNOTECHomeWorks();
+        private readonly SOLNOTECHomeWorks manager = new SOLNOTECHomeWorks();
 
         public Platform(DriverControllerCreationArgs args, DriverImplementationResources resources)
             : base(args, resources, _device, typeof(Platform).Name, typeof(Platform).Assembly.Location)
@@ -64,15 +64,15 @@ namespace SOLNOTEC.SDK.Lutron.HomeWorksIllumination.Platform
             onConsole?.Invoke($"HomeWorksIllumination.Dispose()");
             disposeFlag = true;
             base.Dispose();
-            work.Dispose();
+            manager.Dispose();
         }
 
         protected override void handleDebug()
         {
             onConsole?.Invoke($".handleDebug()");
             base.handleDebug();
-            work.setConsole(onConsole);
-            work.setTesting(isTesting());
+            manager.setConsole(onConsole);
+            manager.setTesting(isTesting());
         }
 
         private void establishIO()
@@ -102,15 +102,15 @@ namespace SOLNOTEC.SDK.Lutron.HomeWorksIllumination.Platform
         private void establishManager()
         {
             onConsole?.Invoke($".establishManager()");
-            work.onException = onException;
-            work.onError = onError;
-            work.onInvalidIP = onInvalidIP;
-            work.onInvalidLogin = onInvalidLogin;
-            work.onAdd = onAdd;
-            work.onUpdate = onUpdate;
-            work.onEnd = onEnd;
-            work.setConsole(onConsole);
-            work.setTesting(isTesting());
+            manager.onException = onException;
+            manager.onError = onError;
+            manager.onInvalidIP = onInvalidIP;
+            manager.onInvalidLogin = onInvalidLogin;
+            manager.onAdd = onAdd;
+            manager.onUpdate = onUpdate;
+            manager.onEnd = onEnd;
+            manager.setConsole(onConsole);
+            manager.setTesting(isTesting());
         }
 
         protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
@@ -158,7 +158,7 @@ namespace SOLNOTEC.SDK.Lutron.HomeWorksIllumination.Platform
                     string secret = $"{hostname}:{port}:{username}:{password}";
                     if (secret != login && hostname.Length > 0)
                     {
-                        bool? valid = work.checkLogin(hostname, port, username, password);
+                        bool? valid = manager.checkLogin(hostname, port, username, password);
                         onConsole?.Invoke($"{this.GetType().Name}.linkSite() checkLogin({hostname}, {port}, {username}, {valid})");
                         // checkLogin may return null. In that case the login is neither rejected
                         // nor cached, and the code goes on to Link.
@@ -172,7 +172,7 @@ namespace SOLNOTEC.SDK.Lutron.HomeWorksIllumination.Platform
                             login = secret;
                         }
                     }
-                    bool ok = work.Link(hostname, port, username, password, timeout, isTesting());
+                    bool ok = manager.Link(hostname, port, username, password, timeout, isTesting());
                     onConsole?.Invoke($"{this.GetType().Name}.linkSite() .Link({hostname}, {port}, {timeout}) ({ok})");
                     // A failed link is reported and retried only when no other configuration error
                     // is pending. The retry runs finishSite.
@@ -191,10 +191,10 @@ namespace SOLNOTEC.SDK.Lutron.HomeWorksIllumination.Platform
 
         private void finishSite()
         {
-            onConsole?.Invoke($"{this.GetType().Name}.finishSite() ({work.isConnected})");
+            onConsole?.Invoke($"{this.GetType().Name}.finishSite() ({manager.isConnected})");
             // linkDone is called only when the retry left the manager connected. Otherwise nothing
             // is reported as done.
-            if (work.isConnected)  // verify socket is connected
+            if (manager.isConnected)  // verify socket is connected
             {
                 linkDone();
             }
